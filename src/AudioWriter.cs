@@ -59,7 +59,7 @@ namespace DorbeVan.Manager
         /// </summary>
         private void Write(WaveFileWriter writer, Wave value)
         {
-            writer.WriteSamples(value.Buffer, value.Offset, value.BytesRecorded);
+            writer.Write(value.Buffer, value.Offset, value.BytesRecorded);
         }
 
         public override void Close(WaveFileWriter writer)

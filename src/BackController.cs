@@ -12,8 +12,6 @@ namespace DorbeVan.Manager
 	using DorbeVan.Manager.Core;
 	using DorbeVan.Manager.Automation;
 	using DorbeVan.Manager.Template;
-	using DorbeVan.Manager.TemplateDesigner;
-	using DorbeVan.Manager.AudioHelper;
 
 	using AForge.Video;
 	using NAudio.Wave;
@@ -382,7 +380,7 @@ namespace DorbeVan.Manager
 									// kind run; a name found in neither table leaves output
 									// unchanged and skips all logging and condition handling for
 									// this step.
-									if ((output is Video) && (PluginController.PMVideo.ContainsKey(logic.Name)))
+									if ((output is System.Drawing.Bitmap) && (PluginController.PMVideo.ContainsKey(logic.Name)))
 									{
 										var process = PluginController.PMVideo[logic.Name];
 										plugin = process.Name;
@@ -390,7 +388,7 @@ namespace DorbeVan.Manager
 										manager = process;
 
 									}
-									else if ((output is Audio) && (PluginController.PMAudio.ContainsKey(logic.Name)))
+									else if ((output is DorbeVan.Plugin.Manager.Wave) && (PluginController.PMAudio.ContainsKey(logic.Name)))
 									{
 										var process = PluginController.PMAudio[logic.Name];
 										plugin = process.Name;
@@ -721,14 +719,11 @@ namespace DorbeVan.Manager
 			Actions.Set(name, Act.SaveImageOutput, true);
 		}
 
-		/// <summary>
-		/// The log line has no separator between the time and the name.
-		/// </summary>
 		public static void WriteLog(object sender, LogEventArgs e)
 		{
 			if (Settings.RecordLog && LogWriter != null)
 			{
-				string log = e.DateTime + e.Name + "," + e.Type + "," + Csv.Escape(e.Log);
+				string log = e.DateTime + "," + e.Name + "," + e.Type + "," + Csv.Escape(e.Log);
 				LogWriter.Write(e.Name, "Log", log);
 			}
 		}

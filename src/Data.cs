@@ -149,14 +149,12 @@ namespace DorbeVan.Manager
                 if (set.FileLock && !String.IsNullOrEmpty(set.FilePassword))
                 {
                     file.Lock = true;
-                    // The XML is turned into a string with ASCII, so any character above 127 is
-                    // replaced and is lost when the file is read back.
-                    file.Data = Library.Crypto.Rijndael.Encrypt(Encoding.ASCII.GetString(_MemoryStream.ToArray()), set.FilePassword);
+                    file.Data = Library.Crypto.Rijndael.Encrypt(Encoding.UTF8.GetString(_MemoryStream.ToArray()), set.FilePassword);
                 }
                 else
                 {
                     file.Lock = false;
-                    file.Data = Encoding.ASCII.GetString(_MemoryStream.ToArray());
+                    file.Data = Encoding.UTF8.GetString(_MemoryStream.ToArray());
                 }
 
                 DataFile write = new DataFile();
@@ -199,7 +197,7 @@ namespace DorbeVan.Manager
                             pass = GetPassword();
                             if (!String.IsNullOrEmpty(pass))
                             {
-                                _MemoryStream = new MemoryStream(Encoding.ASCII.GetBytes(Library.Crypto.Rijndael.Decrypt(_DataFile_Load.Data, pass)));
+                                _MemoryStream = new MemoryStream(Encoding.UTF8.GetBytes(Library.Crypto.Rijndael.Decrypt(_DataFile_Load.Data, pass)));
                             }
                             else
                             {
@@ -209,7 +207,7 @@ namespace DorbeVan.Manager
                         }
                         else
                         {
-                            _MemoryStream = new MemoryStream(Encoding.ASCII.GetBytes(_DataFile_Load.Data));
+                            _MemoryStream = new MemoryStream(Encoding.UTF8.GetBytes(_DataFile_Load.Data));
                         }
                         _MemoryStream.Position = 0;
 

@@ -4,11 +4,9 @@ using System.Runtime.Serialization;
 using Microsoft.Win32;
 
 using DorbeVan.Library.Lib1.Information;
-using DorbeVan.Library.Lib1.IO;
 using DorbeVan.Manager.Core;
 using DorbeVan.Manager.Automation;
 using DorbeVan.Manager.Template;
-using DorbeVan.Manager.Registry;
 using DorbeVan.Plugin.Manager;
 using DorbeVan.Manager.Properties;
 

@@ -9,7 +9,6 @@ using System.Windows.Input;
 
 using DorbeVan.Library.Lib1.Collections;
 using DorbeVan.Manager.Core;
-using DorbeVan.Manager.Registry;
 
 namespace DorbeVan.Manager.Automation
 {

@@ -49,11 +49,13 @@ namespace DorbeVan.Manager.Doc
         #endregion Doc interface
 
         /// <summary>
-        /// Each click starts another endless background thread calling Save every 10 seconds; being
+        /// Opens the typed URL. Each click also starts another endless background thread calling Save every 10 seconds; being
         /// background threads, they do not keep the process alive.
         /// </summary>
         private void UX_Go_Click(object sender, RoutedEventArgs e)
         {
+            Go(UX_URL.Text);
+
             // Automatically Call Save Function
             System.Threading.Thread saveThread = new System.Threading.Thread(() =>
             {

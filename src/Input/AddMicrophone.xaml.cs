@@ -50,7 +50,7 @@ namespace DorbeVan.Manager.Input
                     ComboBoxItem sample = UX_Sample.SelectedItem as ComboBoxItem;
                     ComboBoxItem raidType = UX_Type.SelectedItem as ComboBoxItem;
 
-                    Manager.Core.Microphone newAudio = new Manager.Core.Microphone(
+                    Core.Microphone newAudio = new Core.Microphone(
                         UX_Name.Text,
                         Convert.ToInt32(input.Tag),
                         Convert.ToInt32(sample.Tag),

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
+using DorbeVan.Library.Lib1.Information;
 
 namespace DorbeVan.License
 {
