@@ -54,7 +54,7 @@ namespace DorbeVan.Manager.Core
             private VLCLib.Media _Media;
             private VLCLib.MediaPlayer _Player;
             private IntPtr _Buffer;
-            private byte[] _Pixels, _Last;
+            private byte[] _Pixels;
             private int _Width, _Height, _Unsized;
             private Size _Visible;
             private volatile bool _Running, _Stopping;
@@ -214,7 +214,6 @@ namespace DorbeVan.Manager.Core
                     _Visible = visible;
                     _Unsized = 0;
                     _Pixels = new byte[_Width * 4 * _Height];
-                    _Last = null;
                     // Spare rows: some converters write a little past the last line.
                     _Buffer = Marshal.AllocHGlobal(_Width * 4 * (_Height + 32));
                 }
@@ -258,16 +257,10 @@ namespace DorbeVan.Manager.Core
                             _Visible = new Size(_Width, _Height);
                     }
                     Marshal.Copy(_Buffer, _Pixels, 0, _Pixels.Length);
-                    // libvlc shows the last picture again when no new one came for 80 ms: skip it.
-                    if (Same(_Pixels, _Last))
-                        return;
-                    byte[] last = _Last ?? new byte[_Pixels.Length];
-                    _Last = _Pixels;
-                    _Pixels = last;
                     frame = new Bitmap(_Width, _Height, PixelFormat.Format32bppRgb);
                     BitmapData data = frame.LockBits(new Rectangle(0, 0, _Width, _Height), ImageLockMode.WriteOnly, frame.PixelFormat);
                     for (int y = 0; y < _Height; y++)
-                        Marshal.Copy(_Last, y * _Width * 4, data.Scan0 + y * data.Stride, _Width * 4);
+                        Marshal.Copy(_Pixels, y * _Width * 4, data.Scan0 + y * data.Stride, _Width * 4);
                     frame.UnlockBits(data);
                     if (_Visible.Width != _Width || _Visible.Height != _Height)
                     {
@@ -291,18 +284,6 @@ namespace DorbeVan.Manager.Core
                 {
                     _InCallback = false;
                 }
-            }
-
-            private static bool Same(byte[] a, byte[] b)
-            {
-                if (b == null || a.Length != b.Length)
-                    return false;
-                for (int i = 0; i < a.Length; i++)
-                {
-                    if (a[i] != b[i])
-                        return false;
-                }
-                return true;
             }
         }
     }

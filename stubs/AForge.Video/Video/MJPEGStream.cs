@@ -88,12 +88,10 @@ namespace AForge.Video
                 string boundary = GetBoundary(response.ContentType);
                 if (boundary == null)
                 {
-                    ReadBareJpegs(reader);
+                    throw new InvalidDataException("Not a multipart stream: " + response.ContentType);
                 }
-                else
-                {
-                    ReadParts(reader, boundary);
-                }
+
+                ReadParts(reader, boundary);
             }
         }
 
@@ -203,36 +201,6 @@ namespace AForge.Video
                 }
 
                 Deliver(data, length);
-            }
-        }
-
-        /// <summary>
-        /// A stream without a boundary: pictures are cut at their JPEG start and end markers.
-        /// </summary>
-        private void ReadBareJpegs(PartReader reader)
-        {
-            var start = new byte[] { 0xFF, 0xD8 };
-            var end = new byte[] { 0xFF, 0xD9 };
-            while (!StopRequested)
-            {
-                if (reader.ReadUntil(start, out _) == null)
-                {
-                    return;
-                }
-
-                var body = reader.ReadUntil(end, out int length);
-                if (body == null)
-                {
-                    return;
-                }
-
-                var data = new byte[length + 4];
-                data[0] = 0xFF;
-                data[1] = 0xD8;
-                Buffer.BlockCopy(body, 0, data, 2, length);
-                data[length + 2] = 0xFF;
-                data[length + 3] = 0xD9;
-                Deliver(data, data.Length);
             }
         }
 
