@@ -97,6 +97,42 @@ namespace DorbeVan.Manager.Tests
         }
 
         [Fact]
+        public void AStepThatSkipsPassesOverTheNextAndAStepThatBreaksEndsTheBlock()
+        {
+            TestEnv.Use(0);
+            var cam = AddCam("hall");
+            BackController.AddMediaItem("lamp", new X10RF("lamp", "B2"));
+            var block = new AutoBlock();
+            block.Add(new AutoSecLogic("lamp", "on", "", AutoCond.SkipNext, 0));
+            block.Add(new AutoSecLogic("lamp", "off", "", AutoCond.Continue, 1));
+            block.Add(new AutoSecLogic("lamp", "dim", "10", AutoCond.Break, 2));
+            block.Add(new AutoSecLogic("lamp", "bright", "", AutoCond.Continue, 3));
+            BackController.ManMedia["hall"].AutoBlock = block;
+            var gateway = new TcpListener(IPAddress.Loopback, X10.GatewayPort);
+            var received = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            try
+            {
+                gateway.Start();
+                Task.Run(() =>
+                {
+                    while (true)
+                        using (TcpClient client = gateway.AcceptTcpClient())
+                            received.Enqueue(new StreamReader(client.GetStream()).ReadLine());
+                });
+
+                Frame(cam, Color.Red);
+                Assert.True(TestEnv.WaitFor(() => received.Count >= 2));
+                System.Threading.Thread.Sleep(200);
+                Assert.Equal(new[] { "rf B2 on", "rf B2 dim 10" }, received.ToArray());
+            }
+            finally
+            {
+                gateway.Stop();
+                TestEnv.Remove("hall", "lamp");
+            }
+        }
+
+        [Fact]
         public void TheMinuteTickStartsAndStopsInputsByTheirSchedule()
         {
             TestEnv.Use(0);
