@@ -1,5 +1,5 @@
 // Part of the replacement for AForge.NET's HTTP video sources (MJPEGStream, JPEGStream): request
-// set-up and JPEG decoding shared by both. Written for this replacement, not from AForge's source.
+// set-up, abort on stop and JPEG decoding shared by both. Written for this replacement, not from AForge's source.
 
 using System;
 using System.Drawing;
@@ -8,6 +8,50 @@ using System.Net;
 
 namespace AForge.Video
 {
+    /// <summary>
+    /// The request an HTTP source has under way, so that a stop can abort it.
+    /// </summary>
+    internal sealed class HttpRequests
+    {
+        private readonly object _sync = new object();
+        private HttpWebRequest _request;
+
+        /// <summary>
+        /// Sends a GET for the URL and gives its response, or null when the source is stopping.
+        /// </summary>
+        public HttpWebResponse Open(string url, Func<bool> stopRequested)
+        {
+            var request = HttpHelper.CreateRequest(url);
+            lock (_sync)
+            {
+                if (stopRequested())
+                {
+                    return null;
+                }
+
+                _request = request;
+            }
+
+            return (HttpWebResponse)request.GetResponse();
+        }
+
+        public void Abort()
+        {
+            lock (_sync)
+            {
+                _request?.Abort();
+            }
+        }
+
+        public void Forget()
+        {
+            lock (_sync)
+            {
+                _request = null;
+            }
+        }
+    }
+
     internal static class HttpHelper
     {
         public const int TimeoutMilliseconds = 10000;

@@ -18,8 +18,7 @@ namespace AForge.Video
     {
         private const int RetryDelayMilliseconds = 1000;
 
-        private readonly object _requestSync = new object();
-        private HttpWebRequest _request;
+        private readonly HttpRequests _requests = new HttpRequests();
 
         public JPEGStream(string source) : base(source)
         {
@@ -57,10 +56,7 @@ namespace AForge.Video
                 }
                 finally
                 {
-                    lock (_requestSync)
-                    {
-                        _request = null;
-                    }
+                    _requests.Forget();
                 }
 
                 if (WaitForStopSignal(wait))
@@ -74,38 +70,31 @@ namespace AForge.Video
 
         private protected override void OnStopSignalled()
         {
-            lock (_requestSync)
-            {
-                _request?.Abort();
-            }
+            _requests.Abort();
         }
 
         private System.Drawing.Bitmap Fetch()
         {
-            var request = HttpHelper.CreateRequest(Source);
-            lock (_requestSync)
+            using (var response = _requests.Open(Source, () => StopRequested))
             {
-                if (StopRequested)
+                if (response == null)
                 {
                     return null;
                 }
 
-                _request = request;
-            }
-
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var stream = response.GetResponseStream())
-            using (var memory = new MemoryStream())
-            {
-                var buffer = new byte[64 * 1024];
-                int read;
-                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                using (var stream = response.GetResponseStream())
+                using (var memory = new MemoryStream())
                 {
-                    AddBytesReceived(read);
-                    memory.Write(buffer, 0, read);
-                }
+                    var buffer = new byte[64 * 1024];
+                    int read;
+                    while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        AddBytesReceived(read);
+                        memory.Write(buffer, 0, read);
+                    }
 
-                return HttpHelper.Decode(memory.GetBuffer(), 0, (int)memory.Length);
+                    return HttpHelper.Decode(memory.GetBuffer(), 0, (int)memory.Length);
+                }
             }
         }
     }

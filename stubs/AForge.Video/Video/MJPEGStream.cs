@@ -19,8 +19,7 @@ namespace AForge.Video
     {
         private const int RetryDelayMilliseconds = 1000;
 
-        private readonly object _requestSync = new object();
-        private HttpWebRequest _request;
+        private readonly HttpRequests _requests = new HttpRequests();
 
         public MJPEGStream(string source) : base(source)
         {
@@ -45,10 +44,7 @@ namespace AForge.Video
                 }
                 finally
                 {
-                    lock (_requestSync)
-                    {
-                        _request = null;
-                    }
+                    _requests.Forget();
                 }
 
                 if (WaitForStopSignal(RetryDelayMilliseconds))
@@ -62,28 +58,19 @@ namespace AForge.Video
 
         private protected override void OnStopSignalled()
         {
-            lock (_requestSync)
-            {
-                _request?.Abort();
-            }
+            _requests.Abort();
         }
 
         private void ReadStream()
         {
-            var request = HttpHelper.CreateRequest(Source);
-            lock (_requestSync)
+            using (var response = _requests.Open(Source, () => StopRequested))
             {
-                if (StopRequested)
+                if (response == null)
                 {
                     return;
                 }
 
-                _request = request;
-            }
-
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var stream = response.GetResponseStream())
-            {
+                var stream = response.GetResponseStream();
                 var reader = new PartReader(stream, AddBytesReceived);
                 string boundary = GetBoundary(response.ContentType);
                 if (boundary == null)
