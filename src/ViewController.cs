@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 
 using AvalonDock.Layout;
 
@@ -987,22 +988,27 @@ namespace DorbeVan.Manager
         // LOG
 		public static void WriteLog(Object sender, LogEventArgs e)
         {
-            // Nothing is written while the log pane is hidden or auto-hidden, so those entries are
-            // not shown.
-            if (_Manager.UX_Log != null && !_Manager.UX_Log.IsHidden && !_Manager.UX_Log.IsAutoHidden)
+            // Log events are raised on source, playback and timer threads; only the window's
+            // thread may touch the pane, so the work is queued on its Dispatcher.
+            _Manager.Dispatcher.BeginInvoke(new ThreadStart(() =>
             {
-                String log = e.DateTime + "->" + e.Name + "->" + e.Type + "->" + e.Log + "\n";
-                // When the text passes 500 characters it is replaced by the newest entry alone,
-                // not trimmed, so the pane stays small.
-                if (_Manager.UX_Log_Text.Text.Length > 500)
+                // Nothing is written while the log pane is hidden or auto-hidden, so those entries are
+                // not shown.
+                if (_Manager.UX_Log != null && !_Manager.UX_Log.IsHidden && !_Manager.UX_Log.IsAutoHidden)
                 {
-                    _Manager.UX_Log_Text.Text = log;
+                    String log = e.DateTime + "->" + e.Name + "->" + e.Type + "->" + e.Log + "\n";
+                    // When the text passes 500 characters it is replaced by the newest entry alone,
+                    // not trimmed, so the pane stays small.
+                    if (_Manager.UX_Log_Text.Text.Length > 500)
+                    {
+                        _Manager.UX_Log_Text.Text = log;
+                    }
+                    else
+                    {
+                        _Manager.UX_Log_Text.Text += log;
+                    }
                 }
-                else
-                {
-                    _Manager.UX_Log_Text.Text += log;
-                }
-            }
+            }));
 		}
 	
 		// UPDATE
