@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 
 using AForge.Video;
@@ -60,6 +61,27 @@ namespace DorbeVan.Manager.Tests
                 Assert.Empty(TestEnv.Files(folder, "snap", "Image"));
             }
             finally { TestEnv.Remove("snap"); }
+        }
+
+        [Fact]
+        public void AnAutomationBlockEnumeratesItsStepsInOrderEachTimeAndOnceLoaded()
+        {
+            var block = new AutoBlock();
+            block.Add(new AutoSecLogic("lamp", "on", "", AutoCond.Continue, 0));
+            block.Add(new AutoSecLogic("lamp", "off", "", AutoCond.Continue, 1));
+            var serializer = new DataContractSerializer(typeof(AutoBlock), new[] { typeof(AutoSecLogic) });
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, block);
+            stream.Position = 0;
+            var loaded = (AutoBlock)serializer.ReadObject(stream);
+
+            foreach (AutoBlock each in new[] { block, block, loaded })
+            {
+                var commands = new System.Collections.Generic.List<string>();
+                foreach (AutoSecLogic logic in each)
+                    commands.Add(logic.Command);
+                Assert.Equal(new[] { "on", "off" }, commands);
+            }
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace DorbeVan.Manager.Automation
     /// A list of AutoLogic entries for one Source, ordered by their Sort value.
     /// </summary>
     [DataContract()]
-    public class AutoBlock
+    public class AutoBlock : IEnumerator
     {
         [DataMember]
         public string Source;
@@ -65,7 +65,7 @@ namespace DorbeVan.Manager.Automation
         }
 
         /// <summary>
-        /// Starts at -1, before the first element; nothing shown changes it except Reset.
+        /// Starts at -1, before the first element; MoveNext advances it and Reset puts it back.
         /// </summary>
         private Int32 _Position = -1;
 
@@ -77,12 +77,9 @@ namespace DorbeVan.Manager.Automation
             }
         }
 
-        /// <summary>
-        /// Never advances _Position, so the result depends only on the list count.
-        /// </summary>
         public bool MoveNext()
         {
-            return _Position < Block.Count;
+            return ++_Position < Block.Count;
         }
         
         public void Reset()
@@ -90,8 +87,12 @@ namespace DorbeVan.Manager.Automation
             _Position = -1;
         }
 
+        /// <summary>
+        /// The block is its own enumerator, put back before the first element for each foreach.
+        /// </summary>
         public IEnumerator GetEnumerator()
         {
+            Reset();
             return (IEnumerator)this;
         }
     }

@@ -68,10 +68,11 @@ namespace DorbeVan.Manager.Automation
                     int sort = 0;
                     if (r.IsMatch(UX_Sort.Text)) sort = Convert.ToInt32(UX_Sort.Text);
 
-                    string name = (UX_Sec.SelectedItem as ComboBoxItem).Tag.ToString();
+                    // A box left with no selection gives a null name or command.
+                    string name = (UX_Sec.SelectedItem as ComboBoxItem)?.Tag.ToString();
                     // Command Tag holds the command value, while the text shown is the command's
                     // key.
-                    string cmd = (string)(UX_SecAction.SelectedItem as ComboBoxItem).Tag;
+                    string cmd = (string)(UX_SecAction.SelectedItem as ComboBoxItem)?.Tag;
                     string parameter = UX_Parameter.Text;
                     AutoCond cond = (AutoCond)(UX_AutoCond.SelectedItem as ComboBoxItem).Tag;
                     return new AutoSecLogic(name, cmd, parameter, cond, sort);
@@ -95,7 +96,8 @@ namespace DorbeVan.Manager.Automation
 
         private void UX_Sec_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Select((UX_Sec.SelectedItem as ComboBoxItem).Tag.ToString());
+            if (UX_Sec.SelectedItem != null)
+                Select((UX_Sec.SelectedItem as ComboBoxItem).Tag.ToString());
         }
 
         /// <summary>

@@ -65,10 +65,11 @@ namespace DorbeVan.Manager.Automation
                     } else {
                         sort = 0;
                     }
-                    string name = (this.UX_Sec.SelectedItem as ComboBoxItem).Tag.ToString();
+                    // A box left with no selection gives a null name or command.
+                    string name = (this.UX_Sec.SelectedItem as ComboBoxItem)?.Tag.ToString();
                     // Command tags hold the command value from the service dictionary, while the
                     // visible content is its key.
-                    string command = (string)(this.UX_SecAction.SelectedItem as ComboBoxItem).Tag;
+                    string command = (string)(this.UX_SecAction.SelectedItem as ComboBoxItem)?.Tag;
                     string parameter = this.UX_Parameter.Text;
                     AutoCond cond = (AutoCond)(this.UX_AutoCond.SelectedItem as ComboBoxItem).Tag;
                     return new AutoServiceLogic( name, command, parameter, cond, sort);
@@ -94,7 +95,8 @@ namespace DorbeVan.Manager.Automation
         }
 
         private void UX_Sec_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            Select( (this.UX_Sec.SelectedItem as ComboBoxItem).Tag.ToString() );
+            if (this.UX_Sec.SelectedItem != null)
+                Select( (this.UX_Sec.SelectedItem as ComboBoxItem).Tag.ToString() );
         }
 
         private void Select(string name) {

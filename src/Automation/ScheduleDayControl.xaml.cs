@@ -57,7 +57,8 @@ namespace DorbeVan.Manager.Automation
         {
             // Stop cannot be set earlier than Start. For example, if Start is moved to 10:00 while
             // Stop is 09:00, Stop is raised to 10:00.
-            UX_Stop.StartTime = UX_Start.Value.Value.TimeOfDay;
+            if (UX_Start.Value != null)
+                UX_Stop.StartTime = UX_Start.Value.Value.TimeOfDay;
 
             if (UX_Stop.Value != null && UX_Start.Value != null && UX_Stop.Value.Value.CompareTo((this.UX_Start.Value.Value)) < 0 )
             {
