@@ -306,6 +306,7 @@ namespace DorbeVan.Manager
 				// untouched source is still available to record or snapshot.
 				Bitmap source = Clone.DeepCopy(bitmap);
 				Bitmap output = Clone.DeepCopy(bitmap);
+				Bitmap copy = output;
 
 				if (ManMedia.ContainsKey(name))
 				{
@@ -337,7 +338,14 @@ namespace DorbeVan.Manager
 						VideoWriter.Write(name, "Output", output);
 				}
 
+				Bitmap last = (ManMedia[name].MediaItem as Video).OutputFrame;
 				((ManMedia[name].MediaItem as Video).OutputFrame) = output;
+
+				// The copies this frame made and the output frame it replaces are released; only
+				// the new output frame is kept.
+				foreach (Bitmap done in new[] { source, copy, last })
+					if (done != null && done != output)
+						done.Dispose();
 			}
 			catch (Exception)
 			{ }

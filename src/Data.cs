@@ -232,10 +232,7 @@ namespace DorbeVan.Manager
                 }
                 else
                 {
-                    // A failed read still runs Load on an empty Data, so the current configuration
-                    // is replaced by a blank one before the message appears.
-                    Data set = new Data();
-                    set.Load();
+                    // A failed read leaves the current configuration as it was.
                     MessageBox.Show("Could not read, file may be corrupted");
                 }
             }

@@ -28,16 +28,18 @@ namespace DorbeVan.Manager
             try
             {
                 // FileMode.Create truncates any existing file, so a failed write can leave the
-                // settings file empty.
-                FileStream stream = new FileStream(path, FileMode.Create);
-                XmlDictionaryWriter writer =
-                    XmlDictionaryWriter.CreateTextWriter(stream);
-                DataContractSerializer ser = new DataContractSerializer(typeof(DataFile));
+                // settings file empty; the file is closed again whether or not the write works.
+                using (FileStream stream = new FileStream(path, FileMode.Create))
+                {
+                    XmlDictionaryWriter writer =
+                        XmlDictionaryWriter.CreateTextWriter(stream);
+                    DataContractSerializer ser = new DataContractSerializer(typeof(DataFile));
 
-                ser.WriteObject(writer, data);
-                writer.Close();
-                stream.Close();
-                return true;
+                    ser.WriteObject(writer, data);
+                    writer.Close();
+                    stream.Close();
+                    return true;
+                }
             }
             catch (Exception ex)
             {
@@ -47,7 +49,7 @@ namespace DorbeVan.Manager
 
         /// <summary>
         /// A missing file or any read or parse error returns an empty DataFile whose Success is
-        /// false.
+        /// false; the file is closed again either way.
         /// </summary>
         public DataFile ReadObject(string path)
         {
@@ -55,16 +57,18 @@ namespace DorbeVan.Manager
             {
                     if (File.Exists(path))
                     {
-                        FileStream logFile = new FileStream(path, FileMode.OpenOrCreate);
-                        XmlDictionaryReader reader =
-                            XmlDictionaryReader.CreateTextReader(logFile, new XmlDictionaryReaderQuotas());
-                        DataContractSerializer ser = new DataContractSerializer(typeof(DataFile));
+                        using (FileStream logFile = new FileStream(path, FileMode.OpenOrCreate))
+                        {
+                            XmlDictionaryReader reader =
+                                XmlDictionaryReader.CreateTextReader(logFile, new XmlDictionaryReaderQuotas());
+                            DataContractSerializer ser = new DataContractSerializer(typeof(DataFile));
 
-                        DataFile result = (DataFile)ser.ReadObject(reader);
-                        result.Success = true;
+                            DataFile result = (DataFile)ser.ReadObject(reader);
+                            result.Success = true;
 
-                        logFile.Close();
-                        return result;
+                            logFile.Close();
+                            return result;
+                        }
                 }
                 return new DataFile();
             }

@@ -36,8 +36,8 @@ namespace DorbeVan.Manager
         [DataMember()]
         public bool RecordLog;
         /// <summary>
-        /// Stored as an id rather than TimeZoneInfo; OnDeserialized rebuilds TimeZone from it after
-        /// loading.
+        /// Stored as an id rather than TimeZoneInfo; OnSerializing takes it from TimeZone before
+        /// saving and OnDeserialized rebuilds TimeZone from it after loading.
         /// </summary>
         [DataMember()]
         private string TimeZoneID = TimeZoneInfo.Local.Id;
@@ -356,6 +356,12 @@ namespace DorbeVan.Manager
         public void OnDeserialized(StreamingContext c)
         {
             TimeZone = TimeZoneInfo.FindSystemTimeZoneById(TimeZoneID);
+        }
+
+        [OnSerializing()]
+        public void OnSerializing(StreamingContext c)
+        {
+            TimeZoneID = TimeZone.Id;
         }
 
         [OnSerialized()]

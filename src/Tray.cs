@@ -205,10 +205,12 @@ namespace DorbeVan.Manager {
         }
 
         /// <summary>
-        /// Closing is always cancelled and the form only hidden, so the window's close box never
-        /// ends the process; quitting goes through the Exit item.
+        /// Closing by the user is cancelled and the form only hidden, so the window's close box
+        /// never ends the process; the Exit item and Windows shutting down close it.
         /// </summary>
         private void Tray_FormClosing(object sender, FormClosingEventArgs e) {
+            if (e.CloseReason != CloseReason.UserClosing)
+                return;
             e.Cancel = true;
 
             Visible = false;

@@ -933,12 +933,13 @@ namespace DorbeVan.Manager
 
 		public static void Exit()
         {
-            BackController.WriterClose();
             // UNLOCK
             if (Unlock())
             {
+                BackController.WriterClose();
                 _Manager.Close();
-                _Tray.Close();
+                // Closes the tray as the application exiting, which its FormClosing lets through.
+                System.Windows.Forms.Application.Exit();
             }
         }
 		

@@ -64,6 +64,22 @@ namespace DorbeVan.Manager.Tests
         }
 
         [Fact]
+        public void EachFrameReleasesTheOutputFrameItReplaces()
+        {
+            TestEnv.Use(0);
+            var cam = AddCam("gdi");
+            try
+            {
+                Frame(cam, Color.Red);
+                Bitmap first = cam.OutputFrame;
+                Frame(cam, Color.Blue);
+                Assert.Throws<ArgumentException>(() => first.Width);
+                Assert.Equal(Color.Blue.ToArgb(), cam.OutputFrame.GetPixel(0, 0).ToArgb());
+            }
+            finally { TestEnv.Remove("gdi"); }
+        }
+
+        [Fact]
         public void AnAutomationBlockEnumeratesItsStepsInOrderEachTimeAndOnceLoaded()
         {
             var block = new AutoBlock();

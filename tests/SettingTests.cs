@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 using DorbeVan.License;
@@ -16,7 +18,8 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void SaveThenLoadKeepsValuesAndStoresThePasswordEncrypted()
         {
-            var setting = new Setting { RecordCodec = 2, RecordVideoFPS = 12, RecordImageFormat = "png", OutputFolder = "/tmp/out", Lock = true, Password = "s3cret-word" };
+            TimeZoneInfo zone = TimeZoneInfo.GetSystemTimeZones().First(z => z.Id != TimeZoneInfo.Local.Id);
+            var setting = new Setting { RecordCodec = 2, RecordVideoFPS = 12, RecordImageFormat = "png", OutputFolder = "/tmp/out", Lock = true, Password = "s3cret-word", TimeZone = zone };
 
             Assert.True(new Setting().Save(setting));
             Assert.DoesNotContain("s3cret-word", File.ReadAllText(Beside("set.ieyeset")));
@@ -28,10 +31,11 @@ namespace DorbeVan.Manager.Tests
             Assert.Equal("/tmp/out", loaded.OutputFolder);
             Assert.True(loaded.Lock);
             Assert.Equal("s3cret-word", loaded.Password);
+            Assert.Equal(zone.Id, loaded.TimeZone.Id);
         }
 
         [Fact]
-        public void ASettingsFileOfAnotherVersionLoadsAsDefaults()
+        public void ASettingsFileOfAnotherVersionOrThatDoesNotParseLoadsAsDefaults()
         {
             var setting = new Setting { RecordCodec = 3 };
             Assert.True(new Setting().Save(setting));
@@ -40,6 +44,10 @@ namespace DorbeVan.Manager.Tests
             Assert.True(new DataFile().WriteObject(Beside("set.ieyeset"), file));
 
             Assert.Equal(new Setting().RecordCodec, new Setting().Load().RecordCodec);
+
+            File.WriteAllText(Beside("set.ieyeset"), "not a settings file");
+            Assert.Equal(new Setting().RecordCodec, new Setting().Load().RecordCodec);
+            Assert.True(new Setting().Save(setting));
         }
 
         [Fact]
