@@ -48,16 +48,21 @@ namespace DorbeVan.Manager.Doc
 
         #endregion Doc interface
 
+        private System.Threading.Thread saveThread;
+
         /// <summary>
-        /// Opens the typed URL. Each click also starts another endless background thread calling Save every 10 seconds; being
-        /// background threads, they do not keep the process alive.
+        /// Opens the typed URL. The first click also starts an endless background thread calling Save every 10 seconds; being
+        /// a background thread, it does not keep the process alive.
         /// </summary>
         private void UX_Go_Click(object sender, RoutedEventArgs e)
         {
             Go(UX_URL.Text);
 
+            if (saveThread != null)
+                return;
+
             // Automatically Call Save Function
-            System.Threading.Thread saveThread = new System.Threading.Thread(() =>
+            saveThread = new System.Threading.Thread(() =>
             {
                 while (true)
                 {
