@@ -1,4 +1,4 @@
-// A plain stand-in for AvalonDock's DockingManager, written from the callers in src/ (manager.xaml).
+// A plain stand-in for AvalonDock's DockingManager, written from the callers in src/ (Manager.xaml).
 // It shows its LayoutRoot in the plainest way: the panes of the main panel side by side, the
 // documents as the tabs of a TabControl, and the right side's panes docked at the right. Panes do
 // not float, dock elsewhere or auto-hide; each has a title bar whose button hides it.

@@ -1,5 +1,5 @@
 // A plain stand-in for AvalonDock's layout model (AvalonDock.Layout), written from the callers in
-// src/: manager.xaml, ManagerWindow.cs and ViewController.cs. It holds only the classes and members
+// src/: Manager.xaml, Manager.xaml.cs and ViewController.cs. It holds only the classes and members
 // they use. DockingManager.cs shows the model on screen.
 using System;
 using System.Collections.ObjectModel;

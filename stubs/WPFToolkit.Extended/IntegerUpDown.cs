@@ -1,5 +1,5 @@
 // A plain stand-in for the Extended WPF Toolkit's IntegerUpDown, written from the callers in src/
-// (SettingDisplay, SettingRecording, AddScreenCapature): a text box for a whole number with two
+// (SettingDisplay, SettingRecording, AddScreenCapture): a text box for a whole number with two
 // buttons (and the Up and Down keys) that step it by one.
 using System;
 using System.Globalization;

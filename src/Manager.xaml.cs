@@ -8,7 +8,7 @@ using System.IO;
 namespace DorbeVan.Manager
 {
     /// <summary>
-    /// Interaction logic for manager.xaml
+    /// Interaction logic for Manager.xaml
     /// </summary>
     public partial class Manager : Window
     {

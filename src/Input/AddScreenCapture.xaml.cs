@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace DorbeVan.Manager.Input
 {
     /// <summary>
-    /// Interaction logic for AddScreenCapature.xaml
+    /// Interaction logic for AddScreenCapture.xaml
     /// </summary>
     public partial class AddScreenCapture : Window
     {
