@@ -11,13 +11,13 @@ namespace DorbeVan.Manager
     /// Keeps one open writer per name and plugin pair, so each source and plugin pair writes into a
     /// single file until closed.
     /// </summary>
-    class BaseWriter<T1> 
+    class BaseWriter<TWriter> 
     {
-        protected MultiList<string, string, T1> _Writers;
+        protected MultiList<string, string, TWriter> _Writers;
 
         public virtual void Initialize()
         {
-            _Writers = new MultiList<string, string, T1>();
+            _Writers = new MultiList<string, string, TWriter>();
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace DorbeVan.Manager
         }
 
 
-        public virtual void Close(T1 writer)
+        public virtual void Close(TWriter writer)
         {
             
         }
@@ -49,11 +49,11 @@ namespace DorbeVan.Manager
         {
             try
             {
-                var writer = _Writers.Get(name, plugin, default(T1));
+                var writer = _Writers.Get(name, plugin, default(TWriter));
 
                 if (writer != null)
                 {
-                    if (!Object.Equals(writer, default(T1)))
+                    if (!Object.Equals(writer, default(TWriter)))
                     {
                         Close(writer);
                         _Writers.Remove(name, plugin);

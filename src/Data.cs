@@ -158,9 +158,7 @@ namespace DorbeVan.Manager
                 }
 
                 DataFile write = new DataFile();
-                Boolean write_b = write.WriteObject(path, file);
-
-                if (!write_b)
+                if (!write.WriteObject(path, file))
                     MessageBox.Show("Could not write file.");
 
                 #endregion

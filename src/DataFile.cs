@@ -57,16 +57,16 @@ namespace DorbeVan.Manager
             {
                     if (File.Exists(path))
                     {
-                        using (FileStream logFile = new FileStream(path, FileMode.OpenOrCreate))
+                        using (FileStream stream = new FileStream(path, FileMode.OpenOrCreate))
                         {
                             XmlDictionaryReader reader =
-                                XmlDictionaryReader.CreateTextReader(logFile, new XmlDictionaryReaderQuotas());
+                                XmlDictionaryReader.CreateTextReader(stream, new XmlDictionaryReaderQuotas());
                             DataContractSerializer ser = new DataContractSerializer(typeof(DataFile));
 
                             DataFile result = (DataFile)ser.ReadObject(reader);
                             result.Success = true;
 
-                            logFile.Close();
+                            stream.Close();
                             return result;
                         }
                 }

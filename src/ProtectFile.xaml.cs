@@ -51,11 +51,11 @@ namespace DorbeVan.Manager {
         /// Set runs again on load so the controls show the constructor values even if they were
         /// changed before showing.
         /// </summary>
-        private void Page_Loaded(object sender, RoutedEventArgs e) {
+        private void Window_Loaded(object sender, RoutedEventArgs e) {
             Set();
         }
 
-        private void Page_Unloaded(object sender, RoutedEventArgs e) {}
+        private void Window_Unloaded(object sender, RoutedEventArgs e) {}
 
         /// <summary>
         /// Fires for either box; the password is taken only once both are non-empty and equal, so a

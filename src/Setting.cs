@@ -46,7 +46,7 @@ namespace DorbeVan.Manager
         public string DateTimeFormat = "yyyyMMdd'.'HHmmss";
         [DataMember()]
         public string RecordImageFormat = "jpg";
-        private int _RecordMaxMinuite;
+        private int _RecordMaxMinute;
         [DataMember()]
         public int RecordCodec;
         private int _RecordVideoFPS;
@@ -55,7 +55,7 @@ namespace DorbeVan.Manager
         /// Key used for every Rijndael call below; changing it leaves already saved encrypted
         /// fields undecryptable, and they then load as empty.
         /// </summary>
-        private const string _P = "ENCRYPTION_KEY_PLACEHOLDER";
+        private const string _Key = "ENCRYPTION_KEY_PLACEHOLDER";
         [DataMember]
         public bool Lock;
         /// <summary>
@@ -145,15 +145,15 @@ namespace DorbeVan.Manager
         {
             get
             {
-                if (_RecordMaxMinuite > 0)
+                if (_RecordMaxMinute > 0)
                 {
-                    return _RecordMaxMinuite;
+                    return _RecordMaxMinute;
                 }
                 return 10;
             }
             set
             {
-                _RecordMaxMinuite = (value <= 0) ? 10 : value;
+                _RecordMaxMinute = (value <= 0) ? 10 : value;
             }
         }
 
@@ -209,7 +209,7 @@ namespace DorbeVan.Manager
                     {
                         return "";
                     }
-                    return Rijndael.Encrypt(Password, _P);
+                    return Rijndael.Encrypt(Password, _Key);
                 }
                 catch (Exception ex)
                 {
@@ -226,7 +226,7 @@ namespace DorbeVan.Manager
                     }
                     else
                     {
-                        Password = Rijndael.Decrypt(value, _P);
+                        Password = Rijndael.Decrypt(value, _Key);
                     }
                 }
                 catch (Exception ex)
@@ -259,7 +259,7 @@ namespace DorbeVan.Manager
                     {
                         return "";
                     }
-                    return Rijndael.Encrypt(DorbeVanUser, _P);
+                    return Rijndael.Encrypt(DorbeVanUser, _Key);
                 }
                 catch (Exception ex)
                 {
@@ -276,7 +276,7 @@ namespace DorbeVan.Manager
                     }
                     else
                     {
-                        DorbeVanUser = Rijndael.Decrypt(value, _P);
+                        DorbeVanUser = Rijndael.Decrypt(value, _Key);
                     }
                 }
                 catch (Exception ex)
@@ -297,7 +297,7 @@ namespace DorbeVan.Manager
                     {
                         return "";
                     }
-                    return Rijndael.Encrypt(DorbeVanPass, _P);
+                    return Rijndael.Encrypt(DorbeVanPass, _Key);
                 }
                 catch (Exception ex)
                 {
@@ -314,7 +314,7 @@ namespace DorbeVan.Manager
                     }
                     else
                     {
-                        DorbeVanPass = Rijndael.Decrypt(value, _P);
+                        DorbeVanPass = Rijndael.Decrypt(value, _Key);
                     }
                 }
                 catch (Exception ex)

@@ -652,8 +652,8 @@ namespace DorbeVan.Manager
 		private static void Delete_ContextClick(String name)
         {
             // GET MEDIA ITEM
-            MessageBoxResult resut = MessageBox.Show("Delete this item?", "Delete", MessageBoxButton.YesNo);
-            if (resut == MessageBoxResult.Yes)
+            MessageBoxResult result = MessageBox.Show("Delete this item?", "Delete", MessageBoxButton.YesNo);
+            if (result == MessageBoxResult.Yes)
             {
                 if (BackController.ContainsMediaItem(name))
                 {
@@ -689,39 +689,38 @@ namespace DorbeVan.Manager
         private static void Delete(String name)
         {
             /// DOCUMENT
-            String doc_id = name;
             // Documents, back-end storage, plugin state and the tree node are freed in that order,
             // all under the same name.
-            if (Docs.ContainsKey(doc_id))
+            if (Docs.ContainsKey(name))
             {
                 // FREE DOCUMENT
-                Docs[doc_id].Close();
+                Docs[name].Close();
                 // Checks again because Close fires the layout's Closed handler, which may already
                 // have removed the entry through DocLayout_Closed.
-                if (Docs.ContainsKey(doc_id))
+                if (Docs.ContainsKey(name))
                 {
-                    Docs.Remove(doc_id);
+                    Docs.Remove(name);
                 }
             }
 
             // MEMORY
-            if (BackController.ContainsMediaItem(doc_id))
+            if (BackController.ContainsMediaItem(name))
             {
                 // FREE MEDIA ITEM MEMORY
-                BackController.RemoveMediaItem(doc_id);
+                BackController.RemoveMediaItem(name);
             }
-            else if (BackController.TemplateViews.ContainsKey(doc_id))
+            else if (BackController.TemplateViews.ContainsKey(name))
             {
                 // FREE TEMPLATE VIEW MEMORY
-                BackController.TemplateViews.Remove(doc_id);
+                BackController.TemplateViews.Remove(name);
             }
-            PluginController.Dispose(doc_id);
+            PluginController.Dispose(name);
             
             /// TREE
-            if (Tree.ContainsKey(doc_id))
+            if (Tree.ContainsKey(name))
             {
                 // FREE COMPONENTS
-                TreeViewItem tvi = Tree[doc_id];
+                TreeViewItem tvi = Tree[name];
                 if (tvi.Items.Count > 0)
                 {
                     tvi.Items.Clear();
@@ -744,7 +743,7 @@ namespace DorbeVan.Manager
                 tvi = null;
 
                 // FREE ELEMENT
-                Tree.Remove(doc_id);
+                Tree.Remove(name);
             }
         }
 		
