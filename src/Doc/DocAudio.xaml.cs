@@ -150,44 +150,44 @@ namespace DorbeVan.Manager.Doc
         {
             var verbose = false;
             if (verbose) Trace.WriteLine("Thumb_DragDelta," + e.HorizontalChange + "," + e.VerticalChange, "Debug");
-            var d = sender as Thumb;
+            var thumb = sender as Thumb;
             // The new size is the rendered size plus the drag, held at the minimum; e.g. 250 wide
             // dragged by -80 gives 170, raised to 200. With positive minimums the checks below
             // always pass.
-            var wHalf = Math.Max((UX_Grid.ActualWidth + e.HorizontalChange), _MinWidth);
-            var hHalf = Math.Max((UX_Grid.ActualHeight + e.VerticalChange), _MinHeight);
+            var width = Math.Max((UX_Grid.ActualWidth + e.HorizontalChange), _MinWidth);
+            var height = Math.Max((UX_Grid.ActualHeight + e.VerticalChange), _MinHeight);
 
-            if (verbose) Trace.WriteLine("math width," + wHalf + ", math height" + hHalf, "Debug");
+            if (verbose) Trace.WriteLine("math width," + width + ", math height" + height, "Debug");
 
-            if (wHalf > 0)
+            if (width > 0)
             {
                 // The thumb's cursor decides which axes follow the drag: SizeWE changes width
                 // only, SizeNS height only, SizeNWSE (as in the XAML) or Hand both.
-                if ((d.Cursor == Cursors.SizeWE) ||
-                    (d.Cursor == Cursors.SizeNWSE) ||
-                    (d.Cursor == Cursors.Hand))
+                if ((thumb.Cursor == Cursors.SizeWE) ||
+                    (thumb.Cursor == Cursors.SizeNWSE) ||
+                    (thumb.Cursor == Cursors.Hand))
                 {
                     // Keeping the dragged size in _Width and _Height lets a later
                     // SetVisualization, such as on a plugin change, reapply it instead of the
                     // settings value.
-                    _Width = (int)wHalf;
-                    UX_Grid.Width = wHalf;
+                    _Width = (int)width;
+                    UX_Grid.Width = width;
                     // A synchronous layout pass makes ActualWidth and ActualHeight, read by the
                     // next DragDelta, already reflect this size.
                     this.UpdateLayout();
-                    if (verbose) Trace.WriteLine("width," + wHalf + ", player width" + UX_Grid.Width, "Debug");
+                    if (verbose) Trace.WriteLine("width," + width + ", player width" + UX_Grid.Width, "Debug");
                 }
             }
-            if (hHalf > 0)
+            if (height > 0)
             {
-                if ((d.Cursor == Cursors.SizeNS) ||
-                    (d.Cursor == Cursors.SizeNWSE) ||
-                    (d.Cursor == Cursors.Hand))
+                if ((thumb.Cursor == Cursors.SizeNS) ||
+                    (thumb.Cursor == Cursors.SizeNWSE) ||
+                    (thumb.Cursor == Cursors.Hand))
                 {
-                    _Height = (int)hHalf;
-                    UX_Grid.Height = hHalf;
+                    _Height = (int)height;
+                    UX_Grid.Height = height;
                     this.UpdateLayout();
-                    if (verbose) Trace.WriteLine("height," + hHalf + ", player height" + UX_Grid.Height, "Debug");
+                    if (verbose) Trace.WriteLine("height," + height + ", player height" + UX_Grid.Height, "Debug");
                 }
             }
         }
@@ -345,11 +345,11 @@ namespace DorbeVan.Manager.Doc
             Start();
         }
         /// <summary>
-        /// Handles the Click event of the UX_Plause control.
+        /// Handles the Click event of the UX_Pause control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
-        private void UX_Plause_Click(object sender, RoutedEventArgs e)
+        private void UX_Pause_Click(object sender, RoutedEventArgs e)
         {
             Pause();
         }

@@ -208,28 +208,28 @@ namespace DorbeVan.Manager.Doc {
 
         // resize control
         protected void Thumb_DragDelta(object sender, DragDeltaEventArgs e) {
-            Thumb thum = sender as Thumb;
+            Thumb thumb = sender as Thumb;
 
             // Height excludes the 30px menu row, and both axes are clamped to the minimums.
             // Example: a grid 250 tall dragged by -200 gives max(20, 100) = 100 player height and
             // 130 grid height.
-            double math_width = Math.Max(UX_Grid.ActualWidth + e.HorizontalChange, _MinWidth);
-            double math_height = Math.Max(UX_Grid.ActualHeight - _MenuHeight + e.VerticalChange, _MinHeight);
+            double width = Math.Max(UX_Grid.ActualWidth + e.HorizontalChange, _MinWidth);
+            double height = Math.Max(UX_Grid.ActualHeight - _MenuHeight + e.VerticalChange, _MinHeight);
 
             // adjust player width
-            if (math_width > 0) {
+            if (width > 0) {
                 // The XAML thumb uses SizeNWSE, so both axes resize. SizeWE or SizeNS would
                 // restrict resizing to one axis.
-                if (thum.Cursor == Cursors.SizeWE || thum.Cursor == Cursors.SizeNWSE || thum.Cursor == Cursors.Hand) {
-                    UX_Player.Width = math_width;
-                    UX_Grid.Width = math_width;
+                if (thumb.Cursor == Cursors.SizeWE || thumb.Cursor == Cursors.SizeNWSE || thumb.Cursor == Cursors.Hand) {
+                    UX_Player.Width = width;
+                    UX_Grid.Width = width;
                     this.UpdateLayout();
                 }
             }
-            if (math_height > 0) {
-                if (thum.Cursor == Cursors.SizeNS || thum.Cursor == Cursors.SizeNWSE || thum.Cursor == Cursors.Hand) {
-                    UX_Player.Height = math_height;
-                    UX_Grid.Height = math_height + _MenuHeight;
+            if (height > 0) {
+                if (thumb.Cursor == Cursors.SizeNS || thumb.Cursor == Cursors.SizeNWSE || thumb.Cursor == Cursors.Hand) {
+                    UX_Player.Height = height;
+                    UX_Grid.Height = height + _MenuHeight;
                     this.UpdateLayout();
                 }
             }
