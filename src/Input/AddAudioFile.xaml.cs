@@ -27,15 +27,15 @@ namespace DorbeVan.Manager.Input
             {
                 try
                 {
-                    ComboBoxItem ci = this.UX_Type.SelectedItem as ComboBoxItem;
+                    ComboBoxItem item = this.UX_Type.SelectedItem as ComboBoxItem;
 
                     // The combo starts at index 0, so a selection normally exists; the Tag string
                     // ("Alert" or "Music") is passed on as the type.
-                    AudioFile d = new AudioFile(this.UX_Name.Text, this.UX_File.Text, ci.Tag.ToString());
+                    AudioFile audio = new AudioFile(this.UX_Name.Text, this.UX_File.Text, item.Tag.ToString());
 
                     // The window stays open when AddAudio returns false, so the user can correct
                     // the input and retry.
-                    if (d != null && ViewController.AddAudio(d, false))
+                    if (audio != null && ViewController.AddAudio(audio, false))
                     {
                         this.Close();
                     }

@@ -48,13 +48,13 @@ namespace DorbeVan.Manager.Input
                 {
                     ComboBoxItem input = UX_Input.SelectedItem as ComboBoxItem;
                     ComboBoxItem sample = UX_Sample.SelectedItem as ComboBoxItem;
-                    ComboBoxItem raidType = UX_Type.SelectedItem as ComboBoxItem;
+                    ComboBoxItem type = UX_Type.SelectedItem as ComboBoxItem;
 
                     Core.Microphone newAudio = new Core.Microphone(
                         UX_Name.Text,
                         Convert.ToInt32(input.Tag),
                         Convert.ToInt32(sample.Tag),
-                        raidType.Tag.ToString()
+                        type.Tag.ToString()
                         );
 
                     // The window stays open when AddAudio refuses the device.

@@ -22,11 +22,11 @@ namespace DorbeVan.Manager.Input
             // The delay box has Minimum 0 but can be cleared to null, which this check rejects.
             if (!string.IsNullOrEmpty(UX_Name.Text) && UX_Delay.Value.HasValue)
             {
-                Core.ScreenCapture GifEncVideo = new Core.ScreenCapture(UX_Name.Text);
+                Core.ScreenCapture screenCapture = new Core.ScreenCapture(UX_Name.Text);
                 // Frame delay is in milliseconds, as labelled in the form.
-                GifEncVideo.FrameDelay = UX_Delay.Value.Value;
+                screenCapture.FrameDelay = UX_Delay.Value.Value;
 
-                if (GifEncVideo != null && ViewController.AddVideo(GifEncVideo, false) == true)
+                if (screenCapture != null && ViewController.AddVideo(screenCapture, false) == true)
                     Close();
                 else
                     MessageBox.Show("Invalid Data, Retry");

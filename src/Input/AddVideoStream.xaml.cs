@@ -24,10 +24,10 @@ namespace DorbeVan.Manager.Input
             {
                 try
                 {
-                    Video v = new DorbeVan.Manager.Core.VLC(this.UX_Name.Text, this.UX_URL.Text);
+                    Video video = new DorbeVan.Manager.Core.VLC(this.UX_Name.Text, this.UX_URL.Text);
                     // The dialog closes only when AddVideo reports success; a false result or an
                     // exception from construction or adding leaves it open.
-                    if (v != null && ViewController.AddVideo(v, false))
+                    if (video != null && ViewController.AddVideo(video, false))
                     {
                         Close();
                     }

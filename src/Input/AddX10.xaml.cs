@@ -18,8 +18,8 @@ namespace DorbeVan.Manager.Input
         }
 
         /// <summary>
-        /// Name, house and unit must all be present; any protocol failure leaves d null and falls
-        /// through to the generic message.
+        /// Name, house and unit must all be present; any protocol failure leaves device null and
+        /// falls through to the generic message.
         /// </summary>
         private void ok_Click(object sender, RoutedEventArgs e)
         {
@@ -27,30 +27,30 @@ namespace DorbeVan.Manager.Input
             {
                 try
                 {
-                    string dvcId = this.UX_Name.Text;
+                    string id = this.UX_Name.Text;
                     // House and unit are joined with no separator, so house "A" and unit "5" give
                     // "A5".
-                    string pdPrt = this.UX_House.Text + this.UX_Unit.Text;
-                    string proto = (this.UX_Protocol.SelectedItem as ComboBoxItem).Tag.ToString();
+                    string address = this.UX_House.Text + this.UX_Unit.Text;
+                    string protocol = (this.UX_Protocol.SelectedItem as ComboBoxItem).Tag.ToString();
 
-                    X10 d = null;
+                    X10 device = null;
 
                     // The case labels match the combo Tags, not the displayed text; an unmatched
-                    // Tag leaves d null.
-                    switch(proto)
+                    // Tag leaves device null.
+                    switch(protocol)
                     {
                         case "PLC":
-                            d = new X10PLC(dvcId, pdPrt) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
+                            device = new X10PLC(id, address) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
                             break;
                         case "RF":
-                            d = new X10RF(dvcId, pdPrt) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
+                            device = new X10RF(id, address) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
                             break;
                         case "SRF":
-                            // Secured protocols need a numeric code; without one d stays null, so
-                            // a second "Invalid Data" message also appears.
+                            // Secured protocols need a numeric code; without one device stays null,
+                            // so a second "Invalid Data" message also appears.
                             if(RegexUtility.IsNumeric(this.UX_Security.Text))
                             {
-                                d = new X10SRF(dvcId, pdPrt, this.UX_Security.Text) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
+                                device = new X10SRF(id, address, this.UX_Security.Text) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
                             }
                             else
                             {
@@ -60,7 +60,7 @@ namespace DorbeVan.Manager.Input
                         case "SHCRF":
                             if(RegexUtility.IsNumeric(this.UX_Security.Text))
                             {
-                                d = new X10SHCRF(dvcId, pdPrt, this.UX_Security.Text) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
+                                device = new X10SHCRF(id, address, this.UX_Security.Text) { Category = (this.UX_Type.SelectedItem as ComboBoxItem).Tag.ToString() };
                             }
                             else
                             {
@@ -70,7 +70,7 @@ namespace DorbeVan.Manager.Input
                     }
 
                     // The window closes only when a device was built and AddDevice accepted it.
-                    if(d != null && ViewController.AddDevice(d, false))
+                    if(device != null && ViewController.AddDevice(device, false))
                     {
                         this.Close();
                     }
