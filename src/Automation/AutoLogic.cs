@@ -93,7 +93,7 @@ namespace DorbeVan.Manager.Automation
         public IEnumerator GetEnumerator()
         {
             Reset();
-            return (IEnumerator)this;
+            return this;
         }
     }
 

@@ -20,11 +20,11 @@ namespace DorbeVan.Manager.Automation
             if (item is Core.Video)
             {
                 UX_Sort.Text = "0";
-                foreach (KeyValuePair<string, Plugin.Manager.IPMVideo> ppmv in PluginController.PMVideo)
+                foreach (KeyValuePair<string, Plugin.Manager.IPMVideo> plugin in PluginController.PMVideo)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
-                    cbi.Content = ppmv.Key;
-                    cbi.Tag = ppmv.Key;
+                    cbi.Content = plugin.Key;
+                    cbi.Tag = plugin.Key;
                     UX_Media.Items.Add(cbi);
                 }
                 UX_Media.SelectedIndex = 0;
@@ -48,11 +48,11 @@ namespace DorbeVan.Manager.Automation
             else if (item is Core.Audio)
             {
                 UX_Sort.Text = "0";
-                foreach (KeyValuePair<string, Plugin.Manager.IPMAudio> ppma in PluginController.PMAudio)
+                foreach (KeyValuePair<string, Plugin.Manager.IPMAudio> plugin in PluginController.PMAudio)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
-                    cbi.Content = ppma.Key;
-                    cbi.Tag = ppma.Key;
+                    cbi.Content = plugin.Key;
+                    cbi.Tag = plugin.Key;
                     UX_Media.Items.Add(cbi);
                 }
                 UX_Media.SelectedIndex = 0;
@@ -74,11 +74,11 @@ namespace DorbeVan.Manager.Automation
             }
         }
 
-        private void AddAction(string name, AutoAction aa)
+        private void AddAction(string name, AutoAction action)
         {
             ComboBoxItem cbi = new ComboBoxItem();
             cbi.Content = name;
-            cbi.Tag = aa;
+            cbi.Tag = action;
             UX_AutoAction.Items.Add(cbi);
         }
 
@@ -105,10 +105,10 @@ namespace DorbeVan.Manager.Automation
                     string name = (UX_Media.SelectedItem as ComboBoxItem).Tag.ToString();
                     bool success;
                     if ((bool)UX_SuccessYes.IsChecked) success = true; else success = false;
-                    AutoAction aa = (AutoAction)(UX_AutoAction.SelectedItem as ComboBoxItem).Tag;
+                    AutoAction action = (AutoAction)(UX_AutoAction.SelectedItem as ComboBoxItem).Tag;
                     string parameter = UX_Parameter.Text;
                     AutoCond cond = (AutoCond)(UX_AutoCond.SelectedItem as ComboBoxItem).Tag;
-                    return new AutoMediaLogic(name, aa, success, parameter, cond, sort);
+                    return new AutoMediaLogic(name, action, success, parameter, cond, sort);
                 }
                 return null;
             }

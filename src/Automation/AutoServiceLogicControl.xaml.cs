@@ -20,18 +20,18 @@ namespace DorbeVan.Manager.Automation
 
             // The service combo is filled from the plugin service keys, and First below throws if
             // no service is registered.
-            List<string> sList = PluginController.PMService.Keys.ToList();
-            foreach (string uStr in sList) {
+            List<string> services = PluginController.PMService.Keys.ToList();
+            foreach (string service in services) {
                 ComboBoxItem item = new ComboBoxItem();
-                item.Content = uStr;
-                item.Tag = uStr;
+                item.Content = service;
+                item.Tag = service;
                 this.UX_Sec.Items.Add( item );
             }
             this.UX_Sec.SelectedIndex = 0;
 
             // Setting SelectedIndex may already trigger UX_Sec_SelectionChanged; calling Select
             // again just rebuilds the same command list.
-            this.Select( sList.First());
+            this.Select( services.First());
 
             this.UX_SecAction.SelectedIndex = 0;
             this.AddCond("Continue", AutoCond.Continue);
@@ -109,10 +109,10 @@ namespace DorbeVan.Manager.Automation
                 IPMService service = PluginController.PMService[name];
                 Dictionary<string, string> commands = service.Commands;
                 if (commands != null) {
-                    foreach (KeyValuePair<string, string> rec in commands) {
+                    foreach (KeyValuePair<string, string> command in commands) {
                         ComboBoxItem item = new ComboBoxItem();
-                        item.Content = rec.Key;
-                        item.Tag = rec.Value;
+                        item.Content = command.Key;
+                        item.Tag = command.Value;
                         this.UX_SecAction.Items.Add( item );
                     }
                     UX_SecAction.SelectedIndex = 0;

@@ -27,16 +27,16 @@ namespace DorbeVan.Manager.Automation
             {
                 // Iterates over a copy of the row list.
                 List<ScheduleDayControl> codeList = _List.ToList();
-                Schedule sechedule = new Schedule();
+                Schedule schedule = new Schedule();
                 foreach (ScheduleDayControl control in codeList)
                 {
                     ScheduleDay day = control._ScheduleDay;
                     if (day != null)
                     {
-                        sechedule.Add(day);
+                        schedule.Add(day);
                     }
                 }
-                return sechedule;
+                return schedule;
             }
             set
             {

@@ -50,7 +50,7 @@ namespace DorbeVan.Manager.Template
         
 
         private int _Row = 10;
-        private int _Columnn = 3;
+        private int _Column = 3;
         private int _Height = 250;
         private int _Width = 250;
         private string _RunningFilter = "All";
@@ -65,7 +65,7 @@ namespace DorbeVan.Manager.Template
         public void Refresh()
         {       
              
-            UX_Column.Text = _Columnn.ToString();
+            UX_Column.Text = _Column.ToString();
             UX_Row.Text = _Row.ToString();
             UX_Height.Text = _Height.ToString();
             UX_Width.Text = _Width.ToString();
@@ -114,7 +114,7 @@ namespace DorbeVan.Manager.Template
                 return a.CompareTo(b, _Sort);
             });
 
-            CreateGrid(_Columnn, _Row);
+            CreateGrid(_Column, _Row);
 
             UpdateLayout();
         }
@@ -143,14 +143,14 @@ namespace DorbeVan.Manager.Template
                 {
                     if (hasNext())
                     {
-                        MediaItem m = next();
+                        MediaItem item = next();
 
-                        if (m is Video)
+                        if (item is Video)
                         {
-                            Video v = m as Video;
+                            Video video = item as Video;
 
                             // Create DocVideo
-                            DocVideo docVideo = new DocVideo(v, _TemplateView.Name + "_" + v.Name);
+                            DocVideo docVideo = new DocVideo(video, _TemplateView.Name + "_" + video.Name);
                             // Closing a single tile removes its item and rebuilds the whole grid.
                             docVideo.Closing += delegate (object a, EventArgs b)
                             {
@@ -167,12 +167,12 @@ namespace DorbeVan.Manager.Template
                         }
                         else
                         {
-                            if (m is Audio)
+                            if (item is Audio)
                             {
-                                Audio v = m as Audio;
+                                Audio audio = item as Audio;
 
                                 // Create DocAudio
-                                DocAudio docAudio = new DocAudio(v, _TemplateView.Name + "_" + v.Name);
+                                DocAudio docAudio = new DocAudio(audio, _TemplateView.Name + "_" + audio.Name);
                                 docAudio.Closing += delegate (object a, EventArgs b)
                                 {
                                     this.DocAudio_Close(docAudio);
@@ -212,20 +212,20 @@ namespace DorbeVan.Manager.Template
                     if (entry.Value.MediaItem is Video)
                     {
 
-                        Video x = entry.Value.MediaItem as Video;
+                        Video video = entry.Value.MediaItem as Video;
 
                         // Check if the RunningFilter is set we filter
-                        if (_RunningFilter != "All" && x.IsRunning)
+                        if (_RunningFilter != "All" && video.IsRunning)
                         {
                             // Add to the ListMediaItem
-                            _MediaItems.Add(x);
+                            _MediaItems.Add(video);
                         }
                         else
                         {
                             // Check if the RunningFilter is still all
                             if (_RunningFilter == "All")
                             {
-                                _MediaItems.Add(x);
+                                _MediaItems.Add(video);
                             }
                         }
 
@@ -240,20 +240,20 @@ namespace DorbeVan.Manager.Template
                     if (entry.Value.MediaItem is Audio)
                     {
 
-                        Audio x = entry.Value.MediaItem as Audio;
+                        Audio audio = entry.Value.MediaItem as Audio;
 
                         // Check if the RunningFilter is set we filter
-                        if (_RunningFilter != "All" && x.IsRunning)
+                        if (_RunningFilter != "All" && audio.IsRunning)
                         {
                             // Add to the ListMediaItem
-                            _MediaItems.Add(x);
+                            _MediaItems.Add(audio);
                         }
                         else
                         {
                             // Check if the RunningFilter is still all
                             if (_RunningFilter == "All")
                             {
-                                _MediaItems.Add(x);
+                                _MediaItems.Add(audio);
                             }
                         }
 
@@ -305,7 +305,7 @@ namespace DorbeVan.Manager.Template
                         switch (entry.Key)
                         {
                             case "_Columnn":
-                                _Columnn = Convert.ToInt32(entry.Value);
+                                _Column = Convert.ToInt32(entry.Value);
                                 break;
                             case "_Row":
                                 _Row = Convert.ToInt32(entry.Value);    
@@ -338,7 +338,7 @@ namespace DorbeVan.Manager.Template
             {
                 Dictionary<string, string> Settings = new Dictionary<string, string>()
                 {
-                    {"_Columnn", _Columnn.ToString() },
+                    {"_Columnn", _Column.ToString() },
                     {"_Row", _Row.ToString() },
                     {"_Width", _Width.ToString() },
                     {"_Height", _Height.ToString() },
@@ -374,7 +374,7 @@ namespace DorbeVan.Manager.Template
 
             if (digit.IsMatch(UX_Column.Text))
             {
-                _Columnn = Convert.ToInt32(UX_Column.Text);
+                _Column = Convert.ToInt32(UX_Column.Text);
             }
 
             if (digit.IsMatch(UX_Row.Text))
