@@ -238,9 +238,9 @@ namespace DorbeVan.Manager.Core
             _Min = Math.Min(_Min, value);
             if (++_Count >= Math.Max(1, WaveFormat.SampleRate / 100))
             {
-                var max = MaximumCalculated;
-                if (max != null)
-                    max(this, new MaxSampleEventArgs(_Min, _Max));
+                var handler = MaximumCalculated;
+                if (handler != null)
+                    handler(this, new MaxSampleEventArgs(_Min, _Max));
                 _Count = 0;
                 _Min = _Max = 0;
             }
@@ -253,9 +253,9 @@ namespace DorbeVan.Manager.Core
             {
                 _FftPos = 0;
                 FastFourierTransform.FFT(true, FftPower, _Fft);
-                var fft = FftCalculated;
-                if (fft != null)
-                    fft(this, new FftEventArgs((Complex[])_Fft.Clone()));
+                var handler = FftCalculated;
+                if (handler != null)
+                    handler(this, new FftEventArgs((Complex[])_Fft.Clone()));
             }
         }
 

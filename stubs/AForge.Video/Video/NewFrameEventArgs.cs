@@ -7,8 +7,8 @@ using System.Drawing;
 namespace AForge.Video
 {
     /// <summary>
-    /// Carries one frame of a video source. The source owns the bitmap and disposes it once the
-    /// event returns, so a handler that keeps the picture must copy it.
+    /// Carries one frame of a video source. The source does not dispose the bitmap; it is left to
+    /// the collector.
     /// </summary>
     public class NewFrameEventArgs : EventArgs
     {
