@@ -23,7 +23,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void RecordingAnAudioFileWritesItsBytesToAWaveAndNothingAtTheFreeEdition()
         {
-            foreach (int edition in new[] { 0, 1 })
+            foreach (Editions edition in new[] { Editions.Free, Editions.Bronze })
             {
                 string folder = TestEnv.Use(edition);
                 var format = new WaveFormat(8000, 16, 1);
@@ -41,7 +41,7 @@ namespace DorbeVan.Manager.Tests
                     Assert.True(TestEnv.WaitFor(() => stopped));
 
                     string[] files = TestEnv.Files(folder, "bell", "Source");
-                    if (edition == 0)
+                    if (edition == Editions.Free)
                     {
                         Assert.Empty(files);
                         continue;

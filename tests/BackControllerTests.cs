@@ -23,7 +23,7 @@ namespace DorbeVan.Manager.Tests
             return cam;
         }
 
-        static void Frame(Video video, Color color)
+        static void SendFrame(Video video, Color color)
         {
             BackController.OnNewFrame(video, new NewFrameEventArgs(TestEnv.Frame(160, 120, color)));
         }
@@ -31,7 +31,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void ALogEventWritesACsvLineOfTimeNameTypeAndLog()
         {
-            string folder = TestEnv.Use(0, recordLog: true);
+            string folder = TestEnv.Use(Editions.Free, recordLog: true);
             var e = new LogEventArgs("cam", "Log", "lost, then found");
 
             BackController.WriteLog(null, e);
@@ -44,12 +44,12 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void ASnapshotWritesOneImageAndClearsItsFlag()
         {
-            string folder = TestEnv.Use(1);
+            string folder = TestEnv.Use(Editions.Bronze);
             var cam = AddCam("snap");
             try
             {
                 BackController.SnapSource("snap");
-                Frame(cam, Color.Red);
+                SendFrame(cam, Color.Red);
 
                 string file = TestEnv.Files(folder, "snap", "Image").Single();
                 Assert.EndsWith(".jpg", file);
@@ -57,7 +57,7 @@ namespace DorbeVan.Manager.Tests
                 Assert.False(BackController.Actions.Get("snap", Act.SaveImageSource, false));
 
                 File.Delete(file);
-                Frame(cam, Color.Blue);
+                SendFrame(cam, Color.Blue);
                 Assert.Empty(TestEnv.Files(folder, "snap", "Image"));
             }
             finally { TestEnv.Remove("snap"); }
@@ -66,13 +66,13 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void EachFrameReleasesTheOutputFrameItReplaces()
         {
-            TestEnv.Use(0);
+            TestEnv.Use(Editions.Free);
             var cam = AddCam("gdi");
             try
             {
-                Frame(cam, Color.Red);
+                SendFrame(cam, Color.Red);
                 Bitmap first = cam.OutputFrame;
-                Frame(cam, Color.Blue);
+                SendFrame(cam, Color.Blue);
                 Assert.Throws<ArgumentException>(() => first.Width);
                 Assert.Equal(Color.Blue.ToArgb(), cam.OutputFrame.GetPixel(0, 0).ToArgb());
             }
@@ -103,7 +103,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public async Task AnX10StepSendsItsCommandToTheGatewayAndTheFrameGoesOnWithout()
         {
-            TestEnv.Use(0);
+            TestEnv.Use(Editions.Free);
             var cam = AddCam("door");
             BackController.AddMediaItem("lamp", new X10PLC("lamp", "A5"));
             BackController.ManMedia["door"].AutoBlock = new AutoBlock();
@@ -118,13 +118,13 @@ namespace DorbeVan.Manager.Tests
                         return new StreamReader(client.GetStream()).ReadLine();
                 });
 
-                Frame(cam, Color.Red);
+                SendFrame(cam, Color.Red);
                 Assert.Same(received, await Task.WhenAny(received, Task.Delay(5000)));
                 Assert.Equal("plc A5 on", await received);
                 gateway.Stop();
 
                 cam.OutputFrame = null;
-                Frame(cam, Color.Blue);
+                SendFrame(cam, Color.Blue);
                 Assert.Equal(new Size(160, 120), cam.OutputFrame.Size);
             }
             finally
@@ -137,7 +137,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void AStepThatSkipsPassesOverTheNextAndAStepThatBreaksEndsTheBlock()
         {
-            TestEnv.Use(0);
+            TestEnv.Use(Editions.Free);
             var cam = AddCam("hall");
             BackController.AddMediaItem("lamp", new X10RF("lamp", "B2"));
             var block = new AutoBlock();
@@ -158,7 +158,7 @@ namespace DorbeVan.Manager.Tests
                             received.Enqueue(new StreamReader(client.GetStream()).ReadLine());
                 });
 
-                Frame(cam, Color.Red);
+                SendFrame(cam, Color.Red);
                 Assert.True(TestEnv.WaitFor(() => received.Count >= 2));
                 System.Threading.Thread.Sleep(200);
                 Assert.Equal(new[] { "rf B2 on", "rf B2 dim 10" }, received.ToArray());
@@ -173,7 +173,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void TheMinuteTickStartsAndStopsInputsByTheirSchedule()
         {
-            TestEnv.Use(0);
+            TestEnv.Use(Editions.Free);
             DayOfWeek today = DateTime.Now.DayOfWeek;
             var on = AddCam("on");
             var off = AddCam("off");
@@ -203,7 +203,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void RecordingWritesAVideoFileOfTheFramesAndNothingAtTheFreeEdition()
         {
-            foreach (int edition in new[] { 0, 1 })
+            foreach (Editions edition in new[] { Editions.Free, Editions.Bronze })
             {
                 string folder = TestEnv.Use(edition);
                 var cam = AddCam("rec");
@@ -211,11 +211,11 @@ namespace DorbeVan.Manager.Tests
                 {
                     BackController.RecordSource("rec", true);
                     for (int i = 0; i < 10; i++)
-                        Frame(cam, i % 2 == 0 ? Color.Red : Color.Blue);
+                        SendFrame(cam, i % 2 == 0 ? Color.Red : Color.Blue);
                     BackController.WriterClose();
 
                     string[] files = TestEnv.Files(folder, "rec", "Source");
-                    if (edition == 0)
+                    if (edition == Editions.Free)
                     {
                         Assert.Empty(files);
                         continue;

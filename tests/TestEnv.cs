@@ -16,11 +16,11 @@ namespace DorbeVan.Manager.Tests
     /// </summary>
     static class TestEnv
     {
-        public static string Use(int edition, bool recordLog = false)
+        public static string Use(Editions edition, bool recordLog = false)
         {
             string folder = Path.Combine(Path.GetTempPath(), "dvtest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            BackController.Settings = new Setting { OutputFolder = folder, SoftEdition = edition, RecordLog = recordLog };
+            BackController.Settings = new Setting { OutputFolder = folder, SoftEdition = (int)edition, RecordLog = recordLog };
             BackController.WriterClose();
             return folder;
         }

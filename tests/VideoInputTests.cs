@@ -38,7 +38,7 @@ namespace DorbeVan.Manager.Tests
         [InlineData("jpeg")]
         public void ACameraDeliversOutputFramesOfItsSize(string kind)
         {
-            TestEnv.Use(0);
+            TestEnv.Use(Editions.Free);
             using (var camera = new TestCamera())
             {
                 Video cam = kind == "mjpeg" ? (Video)new MJPEGCam("cam", camera.Url + "mjpeg") : new JPEGCam("cam", camera.Url + "jpeg");
@@ -49,7 +49,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void ACameraWhereNothingListensRaisesASourceErrorThatIsLogged()
         {
-            string folder = TestEnv.Use(0, recordLog: true);
+            string folder = TestEnv.Use(Editions.Free, recordLog: true);
             var cam = new MJPEGCam("gone", "http://localhost:9/");
             bool failed = false;
             BackController.AddMediaItem("gone", cam);
@@ -68,7 +68,7 @@ namespace DorbeVan.Manager.Tests
         [Fact]
         public void AScreenCaptureGivesFramesOfTheScreen()
         {
-            TestEnv.Use(0);
+            TestEnv.Use(Editions.Free);
             Assert.Equal(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Size, Run(new ScreenCapture("screen") { FrameDelay = 100 }));
         }
 
@@ -77,7 +77,7 @@ namespace DorbeVan.Manager.Tests
         [InlineData("vlc")]
         public void AVideoFilePlaysToItsEnd(string kind)
         {
-            string folder = TestEnv.Use(0);
+            string folder = TestEnv.Use(Editions.Free);
             string file = Path.Combine(folder, "clip.mp4");
             Process.Start("ffmpeg", "-loglevel error -f lavfi -i testsrc=size=160x120:rate=10 -t 2 -pix_fmt yuv420p " + file).WaitForExit();
             Video video = kind == "ffmpeg" ? (Video)new FFmpegStream("clip", file) : new VLC("clip", file);
